@@ -267,6 +267,23 @@ internal static class QuickMachineFillLogic
     private static bool CallVanillaOnce(
         MethodInfo method, Smelter smelter, Switch sw, Humanoid user)
     {
-        return false;
+        isInternalFill = true;
+
+        try
+        {
+            object resultObject = method.Invoke(
+                smelter, new object[] { sw, user, null });
+
+            return resultObject is bool && (bool)resultObject;
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("[Quick Machine Fill] Calling the game failed: " + e);
+            return false;
+        }
+        finally
+        {
+            isInternalFill = false;
+        }
     }
 }
