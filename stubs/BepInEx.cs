@@ -108,15 +108,10 @@ namespace BepInEx.Configuration
 
     public class ConfigDescription
     {
+        // Stands for the text and the allowed values that BepInEx writes into the .cfg file.
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
         {
-            Description = description;
-            AcceptableValues = acceptableValues;
         }
-
-        public string Description { get; }
-
-        public AcceptableValueBase AcceptableValues { get; }
     }
 
     public abstract class AcceptableValueBase
@@ -127,10 +122,7 @@ namespace BepInEx.Configuration
     {
         public AcceptableValueList(params T[] acceptableValues)
         {
-            AcceptableValues = acceptableValues;
         }
-
-        public T[] AcceptableValues { get; }
     }
 
     public struct KeyboardShortcut

@@ -67,7 +67,7 @@ public sealed class QuickMachineFillTests : IDisposable
             Console.SetOut(stdout);
         }
 
-        return log.ToString().Replace("\r\n", "\n");
+        return log.ToString();
     }
 
     [Fact]
