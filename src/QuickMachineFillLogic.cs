@@ -106,10 +106,9 @@ internal static class QuickMachineFillLogic
             return false;
         }
 
-        float now = Time.realtimeSinceStartup;
         int effective = actual;
 
-        if (state.OreUntil > now && actual < state.OreExpected)
+        if (state.OreUntil > Time.realtimeSinceStartup && actual < state.OreExpected)
             effective = state.OreExpected;
 
         int slots = smelter.m_maxOre - effective;
@@ -196,10 +195,9 @@ internal static class QuickMachineFillLogic
             return false;
         }
 
-        float now = Time.realtimeSinceStartup;
         float effective = actual;
 
-        if (state.FuelUntil > now && actual < state.FuelExpected - 0.5f)
+        if (state.FuelUntil > Time.realtimeSinceStartup && actual < state.FuelExpected - 0.5f)
             effective = state.FuelExpected;
 
         int slots = Math.Max(
